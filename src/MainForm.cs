@@ -195,9 +195,9 @@ public sealed class MainForm : Form
             langSeparator.Location = new Point(langDeButton.Right + 2, 22);
             langEnButton.Location = new Point(langSeparator.Right + 2, 22);
             // The restore title is right-aligned 34 px from the edge, but never further left than
-            // centre + 210, so it stays right of the language buttons.
-            restoreTitle.Location = new Point(Math.Max(center + 210, header.ClientSize.Width - restoreTitle.Width - 34), 18);
-            restoreSubtitle.Location = new Point(Math.Max(center + 210, header.ClientSize.Width - restoreSubtitle.Width - 34), 66);
+            // centre + 266, so it stays right of the language buttons, which end at centre + 254.
+            restoreTitle.Location = new Point(Math.Max(center + 266, header.ClientSize.Width - restoreTitle.Width - 34), 18);
+            restoreSubtitle.Location = new Point(Math.Max(center + 266, header.ClientSize.Width - restoreSubtitle.Width - 34), 66);
         }
         header.Resize += (_, _) => LayoutHeader();
         // Run once now, because Resize only fires on later size changes.
@@ -1414,7 +1414,6 @@ public sealed class MainForm : Form
         using var dialog = new FolderBrowserDialog
         {
             Description = WelvinexLang.T("Zielordner für das Backup auswählen"),
-            UseDescriptionForTitle = true
         };
         // Preselect the current target only if it still exists.
         if (Directory.Exists(targetBox.Text)) dialog.SelectedPath = targetBox.Text;
