@@ -989,7 +989,7 @@ public sealed class MainForm : Form
         {
             Text = "Schließen",
             Size = new Size(160, 40),
-            Anchor = AnchorStyles.Bottom | AnchorStyles.Right
+            Dock = DockStyle.Right
         };
         StylePrimaryButton(closeButton);
         closeButton.Click += (_, _) => dialog.Close();
