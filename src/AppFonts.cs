@@ -28,5 +28,5 @@ public static class AppFonts
 
     public static Font Ui(float size) => new("Segoe UI", size);
 
-    public static Font Cinzel(float size, FontStyle style = FontStyle.Regular) => new(cinzel ?? FontFamily.GenericSerif, size, style);
+    public static Font Cinzel(float size, FontStyle style) => new(cinzel ?? FontFamily.GenericSerif, size, style);
 }
