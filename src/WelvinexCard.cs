@@ -9,7 +9,8 @@ public class WelvinexCard : Panel
     {
         BackColor = WelvinexTheme.Card;
         Padding = new Padding(14, 10, 14, 12);
-        SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw, true);
+        // The border follows every size change.
+        ResizeRedraw = true;
     }
 
     protected override void OnPaint(PaintEventArgs e)
