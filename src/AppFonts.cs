@@ -5,7 +5,7 @@ namespace FirefoxLibreBackup;
 /// <summary>
 /// The program's two fonts: Segoe UI for text, and Cinzel for titles and buttons. The Cinzel font
 /// files are not shipped; they are used when they lie beside the program or in a Fonts folder next
-/// to it, and a serif system font stands in otherwise.
+/// to it and can be drawn bold, and a serif system font stands in otherwise.
 /// </summary>
 public static class AppFonts
 {
@@ -23,7 +23,24 @@ public static class AppFonts
             foreach (string file in Directory.GetFiles(folder, "Cinzel*.*").Where(f => f.EndsWith(".ttf", StringComparison.OrdinalIgnoreCase) || f.EndsWith(".otf", StringComparison.OrdinalIgnoreCase)))
                 Collection.AddFontFile(file);
         }
-        cinzel = Collection.Families.FirstOrDefault();
+        cinzel = Collection.Families.FirstOrDefault(DrawsBold);
+    }
+
+    /// <summary>
+    /// Every Cinzel call asks for bold. A family without a bold face, or one that the graphics
+    /// library cannot draw from a font file (as under Mono), is not used.
+    /// </summary>
+    private static bool DrawsBold(FontFamily family)
+    {
+        try
+        {
+            using var font = new Font(family, 10F, FontStyle.Bold);
+            return font.Height > 0;
+        }
+        catch (ArgumentException)
+        {
+            return false;
+        }
     }
 
     public static Font Ui(float size) => new("Segoe UI", size);

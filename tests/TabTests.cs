@@ -21,4 +21,20 @@ public sealed class TabTests : FormTestBase
         Assert.Equal((false, true, true, false), (Shown("internetContent"), Shown("emailContent"), Shown("emailRestorePanel"), Shown("backupActionPanel")));
         Assert.Same(Field<TextBox>(form, "emailRestoreZipBox"), Call(form, "ActiveRestoreZipBox"));
     }
+
+    [Fact]
+    public void StartMakesDrawableTitleFontsWithACinzelFileBesideTheProgram()
+    {
+        string fonts = Path.Combine(AppContext.BaseDirectory, "Fonts");
+        Directory.CreateDirectory(fonts);
+        File.Copy("/usr/share/fonts/truetype/dejavu/DejaVuSerif.ttf", Path.Combine(fonts, "Cinzel-Regular.ttf"), true);
+        try
+        {
+            Assert.True(Field<Button>(NewForm(), "agbButton").Font.Height > 0);
+        }
+        finally
+        {
+            Directory.Delete(fonts, true);
+        }
+    }
 }
